@@ -225,7 +225,7 @@ namespace EvnoVex
 			{
 				// Assumes ParamInfo lines up with pars by position and holds at least pars.Length
 				// entries.
-				CreateGridsForParam(pars[i],codeGenMgr.ParamInfo[i]._name,beforeFunction,codeGenMgr);
+				CreateGridsForParam(pars[i],codeGenMgr.get_ParamInfo()[i]._name,beforeFunction,codeGenMgr);
 			}
 			if (retVal != null)
 			{
@@ -468,7 +468,7 @@ namespace EvnoVex
 					}
 					catch (Exception ex) 
 					{
-						LogHelperWrap.SendMsg(CodeGenMgr.CodeGenLogHandler, LogLevel.LOG_WARNING, "Exception thrown in FindDataCollectionName() while trying to get value of dataSet or table private filed of collection. Error message: {0}\n",ex);
+						LogHelperWrap.SendMsg(CodeGenMgr.CodeGenLogHandler, LogLevel.LOG_LEVEL_WARNING, "Exception thrown in FindDataCollectionName() while trying to get value of dataSet or table private filed of collection. Error message: {0}\n",ex);
 						return null;
 					}
 					if (dataSetOrTable != null) 
@@ -555,7 +555,7 @@ namespace EvnoVex
 					}
 					catch (Exception ex) 
 					{
-						LogHelperWrap.SendMsg(CodeGenMgr.CodeGenLogHandler, LogLevel.LOG_WARNING, "Exception thrown in FindDataParameterCollection() while trying to get value of parent (command) private filed of parameter collection.\nError message: {0}\n",ex);
+						LogHelperWrap.SendMsg(CodeGenMgr.CodeGenLogHandler, LogLevel.LOG_LEVEL_WARNING, "Exception thrown in FindDataParameterCollection() while trying to get value of parent (command) private filed of parameter collection.\nError message: {0}\n",ex);
 						return null;
 					}
 					if (parentCommand != null) 
@@ -591,7 +591,7 @@ namespace EvnoVex
 					}
 					catch (Exception ex)
 					{
-						LogHelperWrap.SendMsg(CodeGenMgr.CodeGenLogHandler, LogLevel.LOG_WARNING, "Exception thrown in FindDataParameter() while trying to get value of parent (collection) private filed of parameter.\nError message: {0}\n",ex);
+						LogHelperWrap.SendMsg(CodeGenMgr.CodeGenLogHandler, LogLevel.LOG_LEVEL_WARNING, "Exception thrown in FindDataParameter() while trying to get value of parent (collection) private filed of parameter.\nError message: {0}\n",ex);
 						return null;
 					}
 					if (parentCol != null) 

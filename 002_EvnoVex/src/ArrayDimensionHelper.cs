@@ -49,6 +49,27 @@ namespace EvnoVex
 				}
 			}
 		}
+		/// <summary>
+		/// Steps to the next element in the order that the array's enumerator yields them, the
+		/// last dimension fastest.
+		/// </summary>
+		public bool MoveNext() 
+		{
+			if ((_index == null) || (_bounds == null)) 
+			{
+				return false;
+			}
+			for (int i = _index.Length - 1;i >= 0; i--) 
+			{
+				if (_index[i] < _bounds[i].upper) 
+				{
+					_index[i]++;
+					return true;
+				}
+				_index[i] = _bounds[i].lower;
+			}
+			return false;
+		}
 		public string GetIndex() 
 		{
 			if ((_index == null) || (_bounds == null)) 

@@ -99,6 +99,10 @@ namespace EvnoVex
 	public enum E_TrcEvent
 	{
 		Unknown = -1,
+		/// <summary>
+		/// Place of the thread id in every event's line; the event type follows it at 1.
+		/// </summary>
+		Tid = 0,
 		
 		TracerInMethod = 100,
 		/// <summary>
@@ -116,6 +120,85 @@ namespace EvnoVex
 		TracerClassInfo = 300,
 		TracerMethodInfo = 301
 
+	};
+
+	/// <summary>
+	/// Places of the fields in a trace event's line, in the order that its parsing constructor
+	/// reads them; *_MaxFld is the field count.
+	/// </summary>
+	public enum E_InMtd
+	{
+		InMtd_EventType = 1,
+		InMtd_classInstanceID,
+		InMtd_methodID,
+		InMtd_MaxFld
+	};
+
+	public enum E_EnterMtd
+	{
+		EnterMtd_EventType = 1,
+		EnterMtd_calledMethodID,
+		EnterMtd_callerMethodID,
+		EnterMtd_callerClassInstanceID,
+		EnterMtd_MaxFld
+	};
+
+	public enum E_MtdRecored
+	{
+		MtdRecored_EventType = 1,
+		MtdRecored_classInstanceID,
+		MtdRecored_methodID,
+		MtdRecored_recordIdx,
+		MtdRecored_MaxFld
+	};
+
+	public enum E_InstanceName
+	{
+		InstanceName_EventType = 1,
+		InstanceName_classID,
+		InstanceName_classInstanceID,
+		InstanceName_string,
+		InstanceName_recordIdx,
+		InstanceName_MaxFld
+	};
+
+	public enum E_InstanceCtor
+	{
+		InstanceCtor_EventType = 1,
+		InstanceCtor_classID,
+		InstanceCtor_classInstanceID,
+		InstanceCtor_recordIdx,
+		InstanceCtor_string,
+		InstanceCtor_MaxFld
+	};
+
+	public enum E_Exception
+	{
+		Exception_EventType = 1,
+		Exception_recordIdx,
+		Exception_where,
+		Exception_desc,
+		Exception_MaxFld
+	};
+
+	public enum E_ClassInfo
+	{
+		ClassInfo_EventType = 1,
+		ClassInfo_classID,
+		ClassInfo_classString,
+		ClassInfo_classType,
+		ClassInfo_MaxFld
+	};
+
+	public enum E_MtdInfo
+	{
+		MtdInfo_EventType = 1,
+		MtdInfo_classID,
+		MtdInfo_mtdID,
+		MtdInfo_string,
+		MtdInfo_attr,
+		MtdInfo_sig,
+		MtdInfo_MaxFld
 	};
 
 	/// <summary>
@@ -152,6 +235,7 @@ namespace EvnoVex
 		LOG_MODE_FLUSH_ALWAYS = 0x04,		// Flush file at every write.  DO NOT USE WITH LOG_MODE_SEND_BUF !!!
 		LOG_MODE_PRINT_LEVEL_PREFIX = 0x08,	// Write log prefix which identify the log level
 		LOG_MODE_PRINT_THREAD_ID = 0x10,	// Prefix which Thread ID (windows assign) of the code which send to the log.
+		LOG_MODE_ALL = LOG_MODE_COMPRESS | LOG_MODE_FLUSH_ALWAYS | LOG_MODE_PRINT_LEVEL_PREFIX | LOG_MODE_PRINT_THREAD_ID,
 	};
 
 	/// <summary>
