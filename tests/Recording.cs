@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using EvnoVex;
 using Xunit;
 
@@ -37,6 +38,7 @@ namespace EvnoVex.Tests
 		/// </summary>
 		public static object Hook(MethodBase method, object self, params object[] args)
 		{
+			CTracerHook.HookTrace(self, method.MethodHandle);
 			CHookInfo info = new CHookInfo();
 			info.Init(method.MethodHandle, self, args.Length);
 			for (int i = 0; i < args.Length; i++)
@@ -69,10 +71,21 @@ namespace EvnoVex.Tests
 		}
 
 		/// <summary>
-		/// Runs the action in a new application domain whose recorder reads one setting otherwise,
-		/// in the same script folder.
+		/// Asserts that the text holds each pattern, where '#' stands for a number.
 		/// </summary>
-		public static void InDomain(string setting, string value, CrossAppDomainDelegate action)
+		public static void Expect(string text, params string[] patterns)
+		{
+			foreach (string pattern in patterns)
+			{
+				Assert.Matches(Regex.Escape(pattern).Replace("\\#", "\\d+"), text);
+			}
+		}
+
+		/// <summary>
+		/// Runs the action in a new application domain whose recorder reads one setting otherwise,
+		/// in the same script folder, and gives what the action left as the domain's "result".
+		/// </summary>
+		public static string InDomain(string setting, string value, CrossAppDomainDelegate action)
 		{
 			string before = Environment.GetEnvironmentVariable(setting);
 			AppDomain domain = AppDomain.CreateDomain(setting, null, AppDomain.CurrentDomain.SetupInformation);
@@ -81,6 +94,7 @@ namespace EvnoVex.Tests
 				Environment.SetEnvironmentVariable(setting, value);
 				domain.SetData("REC_SCRIPT_PATH", Folder);
 				domain.DoCallBack(action);
+				return (string)domain.GetData("result");
 			}
 			finally
 			{

@@ -453,11 +453,12 @@ namespace EvnoVex
 				FieldInfo dataSetOrTableField = null;
 				Type colType = col.GetType();
 				// Reads the private field of the framework collection that holds its owner;
-				// collections tied to a DataSet use "dataSet", those tied to a table use "table".
-				dataSetOrTableField = colType.GetField("dataSet",BindingFlags.Instance | BindingFlags.NonPublic);
+				// collections tied to a DataSet use "dataSet", those tied to a table use "table"
+				// (with a leading underscore on this runtime).
+				dataSetOrTableField = colType.GetField("dataSet",BindingFlags.Instance | BindingFlags.NonPublic) ?? colType.GetField("_dataSet",BindingFlags.Instance | BindingFlags.NonPublic);
 				if (dataSetOrTableField == null) 
 				{
-					dataSetOrTableField = colType.GetField("table",BindingFlags.Instance | BindingFlags.NonPublic);
+					dataSetOrTableField = colType.GetField("table",BindingFlags.Instance | BindingFlags.NonPublic) ?? colType.GetField("_table",BindingFlags.Instance | BindingFlags.NonPublic);
 				}
 				if (dataSetOrTableField != null) 
 				{
@@ -543,9 +544,9 @@ namespace EvnoVex
 			{
 				FieldInfo parentFieldInfo = null;
 				Type colType = col.GetType();
-				// Relies on a private "parent" field of the provider's collection that points to
-				// its command; when the field is absent no path name is built.
-				parentFieldInfo = colType.GetField("parent",BindingFlags.Instance | BindingFlags.NonPublic);
+				// Relies on a private "parent" (or "_parent") field of the provider's collection that
+				// points to its command; when the field is absent no path name is built.
+				parentFieldInfo = colType.GetField("parent",BindingFlags.Instance | BindingFlags.NonPublic) ?? colType.GetField("_parent",BindingFlags.Instance | BindingFlags.NonPublic);
 				if (parentFieldInfo != null) 
 				{
 					IDbCommand parentCommand;
@@ -581,7 +582,7 @@ namespace EvnoVex
 			{
 				FieldInfo parentFieldInfo = null;
 				Type paramType = param.GetType();
-				parentFieldInfo = paramType.GetField("parent",BindingFlags.Instance | BindingFlags.NonPublic);
+				parentFieldInfo = paramType.GetField("parent",BindingFlags.Instance | BindingFlags.NonPublic) ?? paramType.GetField("_parent",BindingFlags.Instance | BindingFlags.NonPublic);
 				if (parentFieldInfo != null) 
 				{
 					IDataParameterCollection parentCol;

@@ -272,9 +272,8 @@ namespace EvnoVex
 			{
 				MethodBase method = MethodBase.GetMethodFromHandle( info._methodHandle );
 				int     classID = method.ReflectedType.GetHashCode();
-				// This method ID is the hash of the handle, while the legend uses the hash of the
-				// MethodBase; the two need not be equal.
-				int		methodID = info._methodHandle.GetHashCode();
+				// The method ID is the hash of the MethodBase, as the legend identifies the method.
+				int		methodID = method.GetHashCode();
 				int		instanceID = 0;
 				if( info._this != null )
 					_nameMgr.GetInstanceUniqueName( info._this, out instanceID );

@@ -544,14 +544,15 @@ namespace EvnoVex
 					int desiredNumber = 7;
 					string[] itemArray = null;
 					// The layout is tid, type, class, method, name, attribute, signature. The
-					// signature is the last piece and may contain delimiters.
-					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber + 1);
+					// signature is the last piece and may contain delimiters; the line's closing
+					// ';' is cut from it.
+					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber);
 					_tid = Convert.ToInt32(itemArray[0]);
 					_classID = Convert.ToInt32(itemArray[2]);
 					_mtdID = Convert.ToInt32(itemArray[3]);
 					_mtdName = itemArray[4];
 					_mtdAttr = Convert.ToInt32(itemArray[5]);
-					_mtdSig = itemArray[6];
+					_mtdSig = itemArray[6].Substring(0, itemArray[6].LastIndexOf(';'));
 				}
 			}
 			catch (Exception)

@@ -189,7 +189,7 @@ namespace EvnoVex
             {
                 // After the call, every collection except special ADO ones is copied into an
                 // Object array so its contents can be recorded. For example, a count of 3 emits
-                // "ReDim arr(3)", which in VB gives 4 slots.
+                // "ReDim arr(2)", the upper bound, which in VB gives 3 slots.
                 if (ADOHelper.IsSpecialAdoCollection(val))
                     return true;
                 ICollection col = (ICollection)val;
@@ -202,7 +202,7 @@ namespace EvnoVex
                 arrayParam._paramType = typeof(Object[]);
                 arrayParam._direction = PARAM_DIRECTION.OUT;
                 arrayParam._name = _codeGenMgr.get_ObjNamesMgr().GenUniqueVarNameFromType(array.GetType());
-                code._paramRetVal.AppendFormat("ReDim {0}({1})\n", arrayParam._name, itemsCount);
+                code._paramRetVal.AppendFormat("ReDim {0}({1})\n", arrayParam._name, itemsCount - 1);
                 code._paramRetVal.AppendFormat("{0}.CopyTo({1}, 0)\n", paramInfo._name, arrayParam._name);
                 _codeGenMgr.HandleType(ref arrayParam, array, isBeforeMethodCall);
                 return true;

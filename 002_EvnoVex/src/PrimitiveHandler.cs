@@ -22,8 +22,8 @@ namespace EvnoVex
 			if (val != null)
 			{
 				Type t = val.GetType();
-				// modules are of class that is derived from ReflectionOnlyType class
-				if (t.BaseType == (typeof(System.Type)))
+				// type objects are of a class derived from Type, through TypeInfo on this framework
+				if (typeof(Type).IsAssignableFrom(t))
 				{	// we can cast here validly as this the reflection only class
 					_codeGenMgr.ResolveAssemblyRefsAndModules((Type)val);
 				}
@@ -75,8 +75,8 @@ namespace EvnoVex
 				(t == typeof(TimeSpan)) ||
 				IsSqlPrimitiveType(t) ||
 				// handling "reflection only" Type
-				// modules are of class that is derived from ReflectionOnlyType class
-				(t.BaseType == typeof(Type)))
+				// type objects are of a class derived from Type, through TypeInfo on this framework
+				typeof(Type).IsAssignableFrom(t))
 			{	
 				return true;
 			}
@@ -390,8 +390,8 @@ namespace EvnoVex
 				sb.AppendFormat("System.DBNull.Value");
 			}
 				// handling "reflection only" Type
-				// modules are of class that is derived from ReflectionOnlyType class
-			else if (objType.BaseType == typeof(Type))
+				// type objects are of a class derived from Type, through TypeInfo on this framework
+			else if (typeof(Type).IsAssignableFrom(objType))
 			{
 				string typeRewritten = obj.ToString();
 				// convert name to dotted by C# casting convention from VB6
