@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using EvnoVex;
+using LoadRunner.DotNet;
 
 namespace Example
 {
@@ -55,6 +57,32 @@ namespace Example
 				return _label;
 			}
 		}
+
+		public void Remember(Note note)
+		{
+			CTracerHook.HookTrace(this, MethodBase.GetCurrentMethod().MethodHandle);
+			if (CHook.IsEnabled())
+			{
+				CHookInfo info = new CHookInfo();
+				info.Init(MethodBase.GetCurrentMethod().MethodHandle, this, 1);
+				info.AddArg(note, 0);
+				CHook.GenericHook(info);
+				return;
+			}
+			_label = note.Text;
+		}
+	}
+
+	[Serializable]
+	public class Note
+	{
+		public string Text;
+		public int Count;
+
+		public override string ToString()
+		{
+			return Text + " (" + Count + ")";
+		}
 	}
 
 	public class Program
@@ -73,7 +101,41 @@ namespace Example
 			Calculator calculator = new Calculator("sum");
 			int sum = calculator.Add(2, 3);
 			Console.WriteLine("{0} = {1}", calculator.Label, sum);
-			Console.WriteLine(File.ReadAllText(scriptFolder + "Script.vb"));
+			Note note = new Note();
+			note.Text = "remembered";
+			note.Count = sum;
+			calculator.Remember(note);
+			string script = File.ReadAllText(scriptFolder + "Script.vb");
+			Console.WriteLine(script);
+
+			// With tracing on (LogLevel bit 0x40), the trace files read back into events.
+			foreach (string file in new string[] { TraceFileMgr.LGD_FILE, TraceFileMgr.FLW_FILE })
+			{
+				if (File.Exists(scriptFolder + file))
+				{
+					TracerReader reader = new TracerReader(scriptFolder + file);
+					for (ITrcEvent trcEvent = reader.GetNextEvent(); trcEvent != null; trcEvent = reader.GetNextEvent())
+					{
+						Console.WriteLine("{0}: {1}", file, trcEvent.GetType().Name);
+					}
+				}
+			}
+
+			// The host's replay step: the saved objects move into the vuser's Data folder, and the
+			// script's line loads each back from there.
+			string vuserFolder = scriptFolder + "vuser";
+			string dataFolder = vuserFolder + "/Data/SerializedObjects";
+			if (Directory.Exists(dataFolder))
+			{
+				Directory.Delete(dataFolder, true);
+			}
+			Directory.CreateDirectory(vuserFolder + "/Data");
+			Directory.Move(scriptFolder + "SerializedObjects", dataFolder);
+			Directory.SetCurrentDirectory(vuserFolder);
+			foreach (Match load in Regex.Matches(script, @"Utils\.GetSerializedObject\(""([^""]+)""\)"))
+			{
+				Console.WriteLine("Loaded back from {0}: {1}", load.Groups[1].Value, Utils.GetSerializedObject(load.Groups[1].Value));
+			}
 			return 0;
 		}
 	}

@@ -603,8 +603,9 @@ namespace EvnoVex
 			if (bUseTrcFiles) 
 			{
 				int threadID = AppDomain.GetCurrentThreadId();
-				// Format TrcFlw in case some args referenced another method
-				TrcEventException evt = new TrcEventException( threadID, recordedEventIdx, where, desc);
+				// Format TrcFlw in case some args referenced another method; the description's line
+				// breaks become spaces, as the reader takes each line for one event
+				TrcEventException evt = new TrcEventException( threadID, recordedEventIdx, where, desc.Replace('\n', ' '));
 				// Send to TrcFile
 				return (LogHelperWrap.SendMsg( _TrcFlowHndl, LogLevel.LOG_LEVEL_NONE, evt.ToString() ));
 			}
