@@ -21,7 +21,7 @@ int IsEnabledLogHelper(int level)
 
 int InitNewLogFile(const char *name, int mode)
 {
-	if (log_count == MAX_LOGS || !append_to_script_file(name, ""))
+	if (log_count == MAX_LOGS || !append_to_script_file(name, NULL, 0))
 		return -1;
 	log_names[log_count] = strdup(name);
 	log_modes[log_count] = mode;
@@ -46,6 +46,7 @@ static const char *level_name(int level)
 void SendLogMessage(int handle, int level, const char *message)
 {
 	char prefix[64] = "";
+	const char *parts[] = { prefix, message };
 	if (handle < 1 || handle > log_count || log_names[handle - 1] == NULL)
 		return;
 	if (level != 0 && !IsEnabledLogHelper(level))
@@ -54,8 +55,7 @@ void SendLogMessage(int handle, int level, const char *message)
 		snprintf(prefix, sizeof prefix, "[%s] ", level_name(level));
 	if (log_modes[handle - 1] & MODE_PRINT_THREAD_ID)
 		snprintf(prefix + strlen(prefix), sizeof prefix - strlen(prefix), "[%lu] ", (unsigned long)pthread_self());
-	append_to_script_file(log_names[handle - 1], prefix);
-	append_to_script_file(log_names[handle - 1], message);
+	append_to_script_file(log_names[handle - 1], parts, 2);
 }
 
 void FlushLogFile(int handle)

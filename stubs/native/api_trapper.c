@@ -11,26 +11,19 @@ int HookNotifyOnlineEvent(const char *protocol, const char *globals, const char 
 	const char *callLog, const char *action, const char *retValComments, int startTime, int endTime)
 {
 	const char *sections[] = { globals, init, callLog, action, retValComments };
-	int i;
-	for (i = 0; i < 5; i++)
-	{
-		if (!append_to_script_file("Script.vb", sections[i]))
-			return 0;
-	}
-	return 1;
+	return append_to_script_file("Script.vb", sections, 5);
 }
 
 int HookNotifyLogMessageEx(const char *recorder, const char *message)
 {
-	return append_to_script_file("Recording.log", recorder) &&
-		append_to_script_file("Recording.log", ": ") &&
-		append_to_script_file("Recording.log", message);
+	const char *parts[] = { recorder, ": ", message };
+	return append_to_script_file("Recording.log", parts, 3);
 }
 
 int HookNotifyReferenceEvent(const char *protocol, const char *path, int level, int isCopyReference)
 {
 	char line[64];
+	const char *parts[] = { path, line };
 	snprintf(line, sizeof line, ",%d,%d\n", level, isCopyReference);
-	return append_to_script_file("References.txt", path) &&
-		append_to_script_file("References.txt", line);
+	return append_to_script_file("References.txt", parts, 2);
 }

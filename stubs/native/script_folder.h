@@ -23,15 +23,17 @@ static char *script_file_path(const char *name)
 	return path;
 }
 
-/* Appends text to the named file in the script folder. */
-static int append_to_script_file(const char *name, const char *text)
+/* Appends the parts, in order, to the named file in the script folder, in one write. */
+static int append_to_script_file(const char *name, const char *const *parts, int count)
 {
 	char *path = script_file_path(name);
 	FILE *f = fopen(path, "a");
+	int i;
 	free(path);
 	if (f == NULL)
 		return 0;
-	fputs(text != NULL ? text : "", f);
+	for (i = 0; i < count; i++)
+		fputs(parts[i] != NULL ? parts[i] : "", f);
 	fclose(f);
 	return 1;
 }
