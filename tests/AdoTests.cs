@@ -47,19 +47,25 @@ namespace EvnoVex.Tests
 			DataTable child = dataSet.Tables.Add("Child");
 			child.Columns.Add("ParentId", typeof(int));
 			DataRelation relation = dataSet.Relations.Add("Link", parent.Columns["Id"], child.Columns["ParentId"]);
+			child.Rows.Add(1);
+			child.Rows.Add(1);
+			child.AcceptChanges();
+			child.Rows[0].Delete();
 			Hooked hooked = new Hooked();
 			string named = Recording.Script(() => hooked.Take(dataSet));
 			string ds = Regex.Match(named, @"Hooked_\d+\.Take \((DataSet_\d+)\)").Groups[1].Value;
 
 			object[] owned = {
 				parent, parent.Columns["Id"], parent.Rows[0], parent.Constraints[0], relation, dataSet.Tables,
-				parent.Columns, parent.Rows, parent.Constraints, dataSet.Relations, parent.ChildRelations, child.ParentRelations
+				parent.Columns, parent.Rows, parent.Constraints, dataSet.Relations, parent.ChildRelations, child.ParentRelations,
+				child.Rows[1]
 			};
 			string[] names = {
 				ds + ".Tables(\"Parent\")", ds + ".Tables(\"Parent\").Columns(\"Id\")", ds + ".Tables(\"Parent\").Rows(0)",
 				ds + ".Tables(\"Parent\").Constraints(\"" + parent.Constraints[0].ConstraintName + "\")", ds + ".Relations(\"Link\")",
 				ds + ".Tables", ds + ".Tables(\"Parent\").Columns", ds + ".Tables(\"Parent\").Rows", ds + ".Tables(\"Parent\").Constraints",
-				ds + ".Relations", ds + ".Tables(\"Parent\").ChildRelations", ds + ".Tables(\"Child\").ParentRelations"
+				ds + ".Relations", ds + ".Tables(\"Parent\").ChildRelations", ds + ".Tables(\"Child\").ParentRelations",
+				ds + ".Tables(\"Child\").Rows(1)"
 			};
 			for (int i = 0; i < owned.Length; i++)
 			{

@@ -1,9 +1,12 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data.SqlTypes;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using System.Threading;
 using EvnoVex;
 using Xunit;
 
@@ -83,20 +86,31 @@ namespace EvnoVex.Tests
 			object[] values = {
 				"a\"b\tc\nd", 'x', DayOfWeek.Monday, FileAttributes.ReadOnly | FileAttributes.Hidden,
 				new DateTime(2024, 1, 2, 3, 4, 5), new Guid("0f8fad5b-d9cb-469f-a165-70867728950e"), 1.5m,
-				new SqlInt32(5), SqlString.Null, typeof(string)
+				new SqlInt32(5), SqlString.Null, typeof(string), 1.5f, 1.5, new IntPtr(5000000000L)
 			};
 			string[] literals = {
 				"\"a\"\"b\" & vbTab & \"c\" & vbLf & \"d\"", "Char.Parse(\"x\"C)", "DayOfWeek.Monday",
 				"System.Enum.Parse(GetType(IO.FileAttributes), \"ReadOnly, Hidden\")",
 				"DateTime.Parse(\"2024-01-02T03:04:05\")", "New Guid(\"0f8fad5b-d9cb-469f-a165-70867728950e\")", "1.5D",
-				"System.Data.SqlTypes.SqlInt32.Parse(\"5\")", "System.Data.SqlTypes.SqlString.Null", "GetType(System.String)"
+				"System.Data.SqlTypes.SqlInt32.Parse(\"5\")", "System.Data.SqlTypes.SqlString.Null", "GetType(System.String)",
+				"1.5F", "1.5R", "New IntPtr(5000000000)"
 			};
 			Hooked hooked = new Hooked();
-			for (int i = 0; i < values.Length; i++)
+			// the literals are the same on a machine whose culture writes a decimal comma
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
 			{
-				object value = values[i];
-				string script = Recording.Script(() => hooked.Take(value));
-				Recording.Expect(script, ".Take (" + literals[i] + ")\n' ", "_# = " + literals[i] + "\n");
+				for (int i = 0; i < values.Length; i++)
+				{
+					object value = values[i];
+					string script = Recording.Script(() => hooked.Take(value));
+					Recording.Expect(script, ".Take (" + literals[i] + ")\n' ", "_# = " + literals[i] + "\n");
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 
 			// a type's assembly is reported as a reference
@@ -141,12 +155,53 @@ namespace EvnoVex.Tests
 				hooked.Take(new Point(1, 2));
 				hooked.Take(new Simple { Text = "t", Size = 2 });
 				hooked.Take(new Opaque(3));
+				hooked.Take(new Node { Next = new Node() });
+				hooked.Take(new List<int> { 5 });
 			});
 
 			Recording.Expect(script,
 				"Dim Point_# As EvnoVex.Tests.Point\n", "Point_#.X = 1I\n' Point_#._secret = 2I - private member\n",
 				"Simple_# = New EvnoVex.Tests.Simple()\nSimple_#.Text = \"t\"\nSimple_#.Size = 2I\n",
-				"Opaque_# creation was not recorded!!!\n'Consider adding class EvnoVex.Tests.Opaque to the filter");
+				"Opaque_# creation was not recorded!!!\n'Consider adding class EvnoVex.Tests.Opaque to the filter",
+				"Node_# = New EvnoVex.Tests.Node()\nNode_#.Next = New EvnoVex.Tests.Node()\n", ".Take (Node_#)\n",
+				"List_1Arr_#.Add(5I)\n", ".Take (List_1Arr_#)\n");
+		}
+
+		[Fact]
+		public void NamesAreGivenWhenTheTypeNameIsTakenAndWhileAnotherThreadLooksThemUp()
+		{
+			ObjNamesMgr names = new ObjNamesMgr(false);
+			bool declared;
+			int instance;
+			Type declaredType = null;
+			Assert.Equal("Opaque", names.GetInstanceUniqueName(new Opaque(1), "Opaque", out declared, out instance, false, ref declaredType));
+			Assert.Equal("Opaque_1", names.GetInstanceUniqueName(new Opaque(2)));
+
+			// one thread registers objects of a type while another looks names up among them
+			int done = 0;
+			Exception failure = null;
+			Thread lookups = new Thread(() =>
+			{
+				try
+				{
+					while (Volatile.Read(ref done) == 0)
+					{
+						names.FindObjectName(new Opaque(0));
+					}
+				}
+				catch (Exception e)
+				{
+					failure = e;
+				}
+			});
+			lookups.Start();
+			for (int i = 0; i < 2000; i++)
+			{
+				names.GenInstanceUniqueName(new Opaque(i), null, out instance, null);
+			}
+			Volatile.Write(ref done, 1);
+			lookups.Join();
+			Assert.Null(failure);
 		}
 
 		[Fact]

@@ -215,6 +215,11 @@ namespace EvnoVex.Tests
 		public int Size;
 	}
 
+	public class Node
+	{
+		public Node Next;
+	}
+
 	[Serializable]
 	public class Payload
 	{

@@ -18,8 +18,8 @@ namespace EvnoVex.Tests
 				new TrcEventLeaveMtd(13, 7, 8, 9),
 				new TrcEventMtdRecorded(14, 10, 11, 5000000000L),
 				new TrcEventInstanceName(15, 12, 13, "Calc_1", 7),
-				new TrcEventInstanceCtor(16, 14, 15, 8, "1"),
-				new TrcEventException(17, 9, "INVOKE", "failed"),
+				new TrcEventInstanceCtor(16, 14, 15, 8, "a,b;c"),
+				new TrcEventException(17, 9, "INVOKE", "failed, at x; y"),
 				new TrcEventClassInfo(18, 16, "Ns.Calc", 1048577),
 				new TrcEventMtdInfo(19, 16, 17, "Add", 134, "Int32 Add(System.String, Int32, Double)")
 			};

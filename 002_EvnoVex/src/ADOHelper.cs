@@ -163,36 +163,42 @@ namespace EvnoVex
 					// Opened in append mode, so the .grd file collects entries across every call
 					// and every dataset.
 					StreamWriter gridParamWriter = new StreamWriter(scriptPath+"datasets.grd",true);
-					foreach (DataTable dt in tables) 
+					try
 					{
-						if(dt.Rows.Count > 0) 
+						foreach (DataTable dt in tables) 
 						{
-							if ((bool)nonEmptyTableHash[dt])
+							if(dt.Rows.Count > 0) 
 							{
-								string comment = "'"+paramName+".Tables(\""+dt.TableName+"\") : \n";
-								codeGenMgr.FlushCode(comment);
-								comment = "DATASET_XML(" + tableIndex + ")\n";
-								codeGenMgr.FlushCode(comment);
-								// Record format is "tableIndex:datasetIndex,DataSetName
-								// TableName", for example "3:2,NewDataSet Orders_x0020_2".
-								gridParamWriter.WriteLine("{0}:{1},{2} {3}",tableIndex,datasetIndex,ds.DataSetName,ReplaceSpecialXMLChars(dt.TableName));
-								tableIndex++;
-								nonEmptyTables++;
+								if ((bool)nonEmptyTableHash[dt])
+								{
+									string comment = "'"+paramName+".Tables(\""+dt.TableName+"\") : \n";
+									codeGenMgr.FlushCode(comment);
+									comment = "DATASET_XML(" + tableIndex + ")\n";
+									codeGenMgr.FlushCode(comment);
+									// Record format is "tableIndex:datasetIndex,DataSetName
+									// TableName", for example "3:2,NewDataSet Orders_x0020_2".
+									gridParamWriter.WriteLine("{0}:{1},{2} {3}",tableIndex,datasetIndex,ds.DataSetName,ReplaceSpecialXMLChars(dt.TableName));
+									tableIndex++;
+									nonEmptyTables++;
+								}
+								else 
+								{
+									string comment = "'"+paramName+".Tables(\""+dt.TableName+"\") has not been changed by function call\n";
+									codeGenMgr.FlushCode(comment);
+								}
 							}
 							else 
 							{
-								string comment = "'"+paramName+".Tables(\""+dt.TableName+"\") has not been changed by function call\n";
+								string comment = "'"+paramName+".Tables(\""+dt.TableName+"\") is empty\n";
 								codeGenMgr.FlushCode(comment);
 							}
 						}
-						else 
-						{
-							string comment = "'"+paramName+".Tables(\""+dt.TableName+"\") is empty\n";
-							codeGenMgr.FlushCode(comment);
-						}
+					}
+					finally
+					{
+						gridParamWriter.Close();
 					}
 
-					gridParamWriter.Close();
 					// Advanced only after a file has been written, so the file numbers have no
 					// gaps.
 					datasetIndex++;
@@ -411,10 +417,9 @@ namespace EvnoVex
 				string dtName = FindDataTableName(objNamesMgr,dt);
 				if (dtName != null) 
 				{
-					// The row index comes from the order of Select() and is used as the Rows(i)
-					// index; a row that Select() does not return is not given a name.
-					IList drsList = dt.Select();
-					int index = drsList.IndexOf(dr);
+					// The row's place in Rows is its Rows(i) index, deleted rows counted; a row that
+					// is not in Rows is not given a name.
+					int index = dt.Rows.IndexOf(dr);
 					if (index != -1) 
 					{
 						declaredType = typeof(DataRow);

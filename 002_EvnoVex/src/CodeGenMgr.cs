@@ -6,6 +6,7 @@ using System.Runtime.Serialization.Formatters.Soap;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
+using System.Threading;
 
 namespace EvnoVex
 {
@@ -266,10 +267,10 @@ namespace EvnoVex
                 // Get the decleration type name
                 string declTypeName = GetDeclerationTypeName(reflType);
 
-                // _eventIndex is static and incremented without a lock, so each event consumes one
-                // number.
+                // _eventIndex is static and incremented atomically, so each event consumes one
+                // number of its own.
                 _code._functionCallLog.AppendFormat("lr.log (\"Event {0:######} : {1}.{2}\")\n",
-                    _eventIndex++, declTypeName, methodBase.Name);
+                    Interlocked.Increment(ref _eventIndex) - 1, declTypeName, methodBase.Name);
 
                 _code._functionCall.AppendFormat("{0}.{1}", declTypeName, info.methodName);
                 parameters = methodInfo.GetParameters();
@@ -307,10 +308,10 @@ namespace EvnoVex
                     // utilize proxy type info if exist
                     string tmpInstance = _instanceName;
 
-                    // The cast is emitted only when the name was saved with a proxy type that
-                    // differs from the method's declaring type. An interface proxy that exposes a
-                    // method of the same name is called without a cast.
-                    if (saveProxyType != null && !ReferenceEquals(saveProxyType, realTypeOfIns) && !(saveProxyType.IsInstanceOfType(realTypeOfIns)))
+                    // The cast is emitted only when the name was saved with a proxy type that is
+                    // not the method's declaring type nor derives from it. An interface proxy that
+                    // exposes a method of the same name is called without a cast.
+                    if (saveProxyType != null && !ReferenceEquals(saveProxyType, realTypeOfIns) && !(realTypeOfIns.IsAssignableFrom(saveProxyType)))
                     {
                         bool bDirectCast = true;
                         if (saveProxyType.IsInterface)
@@ -337,7 +338,7 @@ namespace EvnoVex
                     string cleanInstanceName = _instanceName.Replace("\"", "\"\"");
 
                     _code._functionCallLog.AppendFormat("lr.log (\"Event {0:######} : {1}.{2}\")\n",
-                        _eventIndex++, cleanInstanceName, methodBase.Name);
+                        Interlocked.Increment(ref _eventIndex) - 1, cleanInstanceName, methodBase.Name);
 
                     _code._functionCall.AppendFormat("{0}.{1}", tmpInstance, info.methodName);
                     parameters = methodInfo.GetParameters();
@@ -375,7 +376,7 @@ namespace EvnoVex
                     string cleanInstanceName = _instanceName.Replace("\"", "\"\"");
 
                     _code._functionCallLog.AppendFormat("lr.log (\"Event {0:######} : creation of {1}\")\n",
-                        _eventIndex++, cleanInstanceName);
+                        Interlocked.Increment(ref _eventIndex) - 1, cleanInstanceName);
 
                     _code._functionCall.AppendFormat("{0} = New {1}", _instanceName, declTypeName);
                 }

@@ -367,13 +367,13 @@ namespace EvnoVex
 					string[] itemArray = null;
 					// The layout is tid, type, class, instance, index, construction. The
 					// construction is the last piece, and the split limit keeps any delimiters
-					// inside it.
-					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber + 1);
+					// inside it; the line's closing ';' is cut from it.
+					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber);
 					_tid = Convert.ToInt32(itemArray[0]);
 					_classID = Convert.ToInt32(itemArray[2]);
 					_classInstanceID = Convert.ToInt32(itemArray[3]);
 					_recordedEventIdx = Convert.ToInt64(itemArray[4]);
-					_construction = itemArray[5];
+					_construction = itemArray[5].Substring(0, itemArray[5].LastIndexOf(';'));
 				}
 			}
 			catch (Exception)
@@ -424,13 +424,13 @@ namespace EvnoVex
 					int desiredNumber = 5;
 					string[] itemArray = null;
 					// The layout is tid, type, record index, where, desc. Desc is the last piece
-					// and may contain delimiters. A delimiter inside where misaligns the fields
-					// that follow it.
-					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber + 1);
+					// and may contain delimiters; the line's closing ';' is cut from it. A
+					// delimiter inside where misaligns the fields that follow it.
+					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber);
 					_tid = Convert.ToInt32(itemArray[0]);
 					_recordedEventIdx = Convert.ToInt64(itemArray[2]);
 					_where = itemArray[3];
-					_desc = itemArray[4];
+					_desc = itemArray[4].Substring(0, itemArray[4].LastIndexOf(';'));
 				}
 			}
 			catch (Exception)
@@ -730,6 +730,18 @@ namespace EvnoVex
 		/// it.
 		/// </summary>
 		~TracerReader()
+		{
+			if ( _trcStream != null)
+			{
+				_trcStream.Close();
+				_trcStream = null;
+			}
+		}
+
+		/// <summary>
+		/// Closes the file, for a caller that stops reading before its end.
+		/// </summary>
+		public void Close()
 		{
 			if ( _trcStream != null)
 			{

@@ -12,8 +12,8 @@ namespace EvnoVex
 	{
 	
 		/// <summary>
-		/// Counter value in _varNameCounter marking a name taken verbatim; such a name can never
-		/// become a base for generated "name_N" names.
+		/// Counter value in _varNameCounter marking a name taken verbatim; as a base it still gives
+		/// generated "name_N" names, counted from 1, which can't be the name itself.
 		/// </summary>
 		public const int RESERVED_NAME = -1;
 		public const int NO_INST = 0;
@@ -121,9 +121,12 @@ namespace EvnoVex
 
 			//Construct object info & link to collection
 			InstInfo info = new InstInfo(objName, clone, instance, declaredType);
-			// Added outside the lock; ArrayList.Add is not synchronized, so concurrent
-			// registrations of one type can race here.
-			instances.Add(info);
+			// Added under the lock that the lookups enumerate the lists under, as ArrayList.Add is
+			// not synchronized.
+			lock(_type2InstInfo.SyncRoot)
+			{
+				instances.Add(info);
+			}
 	
 			// notify tracer to create an instance in .Net application
 			// the instance will be compared alive when using internal Name() method
@@ -299,12 +302,12 @@ namespace EvnoVex
 		// returns null if name wasn't added!
 		public string GenUniqueVarNameFromName(string name, out int suffix)
 		{
-			// First use of a base returns 1, so generated names start at "_1"; a reserved base
-			// returns -1 and yields null.
+			// First use of a base returns 1, so generated names start at "_1", also for a base
+			// that was taken verbatim; a null base returns 0 and yields null.
 			suffix = IncVarNameCount(name);
 			if (suffix < 1 || suffix == ObjNamesMgr.RESERVED_NAME) 
 			{
-				// Attempt to generate a base name that is used as a reserved name
+				// Attempt to generate from a null base name
 				// send warning
 				LogHelperWrap.SendMsg(CodeGenMgr.CodeGenLogHandler, LogLevel.LOG_LEVEL_WARNING,"GenUniqueVarNameFromName: base name '{0}' is used as a reserved name\n", name);
 				return null;
@@ -384,9 +387,12 @@ namespace EvnoVex
 
 			// strip prefix before the last '.' as very long name names
 			// are against VB name convention and may incur the XX characters 
-			int lastDot = name.LastIndexOf(".");
-			// Keeps only the short name, e.g. "System.Data.DataTable" becomes "DataTable".
-			name = name.Substring(lastDot > 0 ? lastDot+1 : 0);
+			// The dot is looked for before any '[', where a generic's arguments begin.
+			int varArgsOpen = name.IndexOf("[");
+			int lastDot = name.LastIndexOf(".", varArgsOpen > 0 ? varArgsOpen : name.Length - 1);
+			// Keeps only the short name, e.g. "System.Data.DataTable" becomes "DataTable", and a
+			// generic's arity mark becomes '_', so "List`1[System.Int32]" ends as "List_1Arr" below.
+			name = name.Substring(lastDot > 0 ? lastDot+1 : 0).Replace('`', '_');
 
 			// strip array [] as convention might have been violiated
 			// as in some out/in parameters being handled as a 1 item array
@@ -440,7 +446,7 @@ namespace EvnoVex
 		{
 			if (sVarName == null) 	
 			{
-				// 0 is treated by GenUniqueVarNameFromName as failure, like a reserved name.
+				// 0 is treated by GenUniqueVarNameFromName as failure.
 				return 0;
 			}
 			int instance = 0;
@@ -458,11 +464,11 @@ namespace EvnoVex
 					instance = (int)_varNameCounter[sVarName];
 				}
                 
-				// if instance = RESERVED_NAME MIN_...
-				// using a reserved name as a base name is prohibited
+				// if instance = RESERVED_NAME the name is taken verbatim: as a base name it
+				// counts from the start, as "name_N" can't be the name itself
 				if (instance == RESERVED_NAME) 
 				{
-					return instance;
+					instance = 0;
 				}
 	
 				// Suffixes grow by one per call and are never reused, even if an object is later

@@ -45,10 +45,15 @@ namespace EvnoVex
 
         /// <summary>
         /// A simple class is one the script can rebuild with New followed by assigning its public
-        /// fields. Any non-public instance field rules that out.
+        /// fields. Any non-public instance field rules that out. typesInCheck holds the classes
+        /// already checked in this check, so a field of such a class, as in a linked node, is not
+        /// checked again.
         /// </summary>
-        public bool IsSimpleClass(Type type)
+        public bool IsSimpleClass(Type type, ArrayList typesInCheck = null)
         {
+            if (typesInCheck == null)
+                typesInCheck = new ArrayList();
+            typesInCheck.Add(type);
             // Must be valid and without parameters
             if (!HasDefaultConstructor(type))
                 return false;
@@ -62,7 +67,7 @@ namespace EvnoVex
             foreach (FieldInfo fieldInfo in fieldInfos)
             {
                 // object fields have to be of a simple type
-                if ( CodeGenMgr.GetParamType(fieldInfo.FieldType, null) == VALUE_TYPE.OBJECT && !IsSimpleClass(fieldInfo.FieldType) )
+                if ( CodeGenMgr.GetParamType(fieldInfo.FieldType, null) == VALUE_TYPE.OBJECT && !typesInCheck.Contains(fieldInfo.FieldType) && !IsSimpleClass(fieldInfo.FieldType, typesInCheck) )
                     return false;
             }
             return true;
@@ -104,9 +109,15 @@ namespace EvnoVex
                         fileName = paramInfo._name + ".xml";
                         stream = new FileStream(basePath + "\\" + fileName, FileMode.Create, FileAccess.Write);
 
-                        formatter = new SoapFormatter();
-                        formatter.Serialize(stream, val);
-                        stream.Close();
+                        try
+                        {
+                            formatter = new SoapFormatter();
+                            formatter.Serialize(stream, val);
+                        }
+                        finally
+                        {
+                            stream.Close();
+                        }
                     }
 
                     if (RecOptionValue == "Binary" || RecOptionValue == "Both")
@@ -114,9 +125,15 @@ namespace EvnoVex
                         fileName = paramInfo._name + ".bin";
                         stream = new FileStream(basePath + "\\" + fileName, FileMode.Create, FileAccess.Write);
 
-                        formatter = new BinaryFormatter();
-                        formatter.Serialize(stream, val);
-                        stream.Close();
+                        try
+                        {
+                            formatter = new BinaryFormatter();
+                            formatter.Serialize(stream, val);
+                        }
+                        finally
+                        {
+                            stream.Close();
+                        }
                     }
 
                     String assemblyLocation = concreteType.Assembly.Location;

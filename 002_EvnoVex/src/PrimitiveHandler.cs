@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Data.SqlTypes;
 
@@ -257,7 +258,7 @@ namespace EvnoVex
 					}
 					// float.NaN is issing in our executing .Net Framerwork (for taget platform CE 1)
 					// as a workaround we are comparing agains the string value
-					else if (val == float.NaN || val.ToString() == "NaN")
+					else if (val == float.NaN || val.ToString(CultureInfo.InvariantCulture) == "NaN")
 					{
 						sb.AppendFormat("Single.NaN");
 					}
@@ -271,9 +272,9 @@ namespace EvnoVex
 					}
 					else
 					{
-						// Uses the current culture's ToString, so a decimal comma may appear on
-						// some machines.
-						sb.AppendFormat("{0}F", obj);
+						// Written in the invariant culture, so the literal has a decimal point on
+						// every machine.
+						sb.AppendFormat(CultureInfo.InvariantCulture, "{0}F", obj);
 					}
 				}
 				else if (objType == typeof(System.Double))
@@ -289,7 +290,7 @@ namespace EvnoVex
 					}
 					// double.NaN is issing in our executing .Net Framerwork (for taget platform CE 1)
 					// as a workaround we are comparing agains the string value
-					else if (val == double.NaN || val.ToString() == "NaN")
+					else if (val == double.NaN || val.ToString(CultureInfo.InvariantCulture) == "NaN")
 					{
 						sb.AppendFormat("Double.NaN");
 					}
@@ -303,7 +304,7 @@ namespace EvnoVex
 					}
 					else
 					{
-						sb.AppendFormat("{0}R", obj);
+						sb.AppendFormat(CultureInfo.InvariantCulture, "{0}R", obj);
 					}
 				}
 				else if (objType == typeof(System.IntPtr))
@@ -317,7 +318,7 @@ namespace EvnoVex
 					else
 					{
 						// IntPtr has both a constructor and extension methods in VBScript
-						sb.AppendFormat("New IntPtr({0})", val.ToInt32());
+						sb.AppendFormat("New IntPtr({0})", val.ToInt64());
 					}
 				}
 				else if (objType == typeof(System.UIntPtr))
@@ -330,8 +331,8 @@ namespace EvnoVex
 					}
 					else
 					{
-						// to avoid mixing signed vs. unsigned values use uintVal.ToUInt32() and hardcode UInt32.Parse
-						sb.AppendFormat("New UIntPtr(UInt32.Parse(\"{0}\"))", val.ToUInt32());
+						// to avoid mixing signed vs. unsigned values use uintVal.ToUInt64() and hardcode UInt64.Parse
+						sb.AppendFormat("New UIntPtr(UInt64.Parse(\"{0}\"))", val.ToUInt64());
 					}
                 
 				}
@@ -353,7 +354,7 @@ namespace EvnoVex
 				}
 				else
 				{
-					sb.AppendFormat("{0}D", obj);
+					sb.AppendFormat(CultureInfo.InvariantCulture, "{0}D", obj);
 				}
 			}
 			else if (objType.IsEnum)
@@ -449,8 +450,8 @@ namespace EvnoVex
 		{
 			System.Type objType = obj.GetType();
 
-			// Every SqlTypes null prints as "Null", which is used to emit TypeName.Null.
-			if (obj.ToString() == "Null")
+			// Every SqlTypes value tells whether it is null, which is used to emit TypeName.Null.
+			if (((System.Data.SqlTypes.INullable)obj).IsNull)
 			{
 				sb.AppendFormat("{0}.Null", objType.FullName);
 			}
