@@ -35,8 +35,7 @@ namespace LoadRunner.DotNet
                 string mstrCompleteFilename = (mstrPathToStepsFolder + "\\Data\\SerializedObjects\\" + strFilename);
                 Stream stream = null;
                 IFormatter formatter = null;
-                int nIndex=strFilename.IndexOf(".bin");
-                if (nIndex != -1) //if "bin" was found
+                if (strFilename.EndsWith(".bin")) //if the name ends with ".bin"
                 {
                     formatter = new BinaryFormatter();
                     stream = new FileStream(mstrCompleteFilename, FileMode.Open, FileAccess.Read);
@@ -46,6 +45,7 @@ namespace LoadRunner.DotNet
                     formatter = new SoapFormatter();
                     StreamReader sr = new StreamReader(mstrCompleteFilename);
                     string strFile = sr.ReadToEnd();
+                    sr.Close();
 
                     LrApi lrapi = new LrApiClass();
                     string strPatchedFile = lrapi.eval_string(strFile);
@@ -61,8 +61,14 @@ namespace LoadRunner.DotNet
 
                 // open the file and deserialize the data
                 
-                objToReturn = formatter.Deserialize(stream);
-                stream.Close();
+                try
+                {
+                    objToReturn = formatter.Deserialize(stream);
+                }
+                finally
+                {
+                    stream.Close();
+                }
                 return objToReturn;
             }
             catch (Exception ex)
