@@ -173,7 +173,7 @@ namespace EvnoVex
 								{
 									string comment = "'"+paramName+".Tables(\""+dt.TableName+"\") : \n";
 									codeGenMgr.FlushCode(comment);
-									comment = "DATASET_XML(" + tableIndex + ")\n";
+									comment = GRID_LABEL + "(" + tableIndex + ")\n";
 									codeGenMgr.FlushCode(comment);
 									// Record format is "tableIndex:datasetIndex,DataSetName
 									// TableName", for example "3:2,NewDataSet Orders_x0020_2".

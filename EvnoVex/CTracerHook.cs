@@ -54,7 +54,7 @@ namespace EvnoVex
 				// and the default 1 does not. A non-numeric value makes Convert throw, which fails
 				// the type initializer.
 				int	logLevel = Convert.ToInt32(GeneralHelper.GetRecOption( "LogLevel", "1" ));
-				if( 0 != ( logLevel & 0x40 ) )
+				if( 0 != ( logLevel & GeneralHelper.REC_OPT_ENABLE_TRACER_BIT ) )
 				{
 					_isEnabled = true;
 					// The value is read but the files below are opened with the default mode

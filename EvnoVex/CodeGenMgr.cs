@@ -32,12 +32,11 @@ namespace EvnoVex
         static CodeGenMgr()
         {
             int iLogLevel = Convert.ToInt32(GeneralHelper.GetRecOption("LogLevel", "1"));
-            // Log level 1, or any level with bit 32 set, opens the code-generation log. Otherwise
-            // the handle stays 0.
-            if (iLogLevel == 1 || ((iLogLevel & 32) != 0))
+            // The default log level, or any level with the code-generation log bit set, opens the
+            // code-generation log. Otherwise the handle stays 0.
+            if (iLogLevel == GeneralHelper.REC_OPT_LOG_LEVEL_DEFAULT || ((iLogLevel & GeneralHelper.REC_OPT_ENABLE_CODEGEN_LOG_BIT) != 0))
             {
-                LogMode logMode = LogMode.LOG_MODE_ALL;
-                _codeGenLogHndl = LogHelperWrap.Init("CodeGeneration.log", logMode);
+                _codeGenLogHndl = LogHelperWrap.Init("CodeGeneration.log", LogMode.LOG_MODE_ALL);
             }
         }
 

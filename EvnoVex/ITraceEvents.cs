@@ -79,7 +79,7 @@ namespace EvnoVex
 			{
 				if ( line != null)
 				{
-					int desiredNumber = 4;
+					int desiredNumber = (int)E_InMtd.InMtd_MaxFld;
 					string[] itemArray = null;
 					// The layout is tid, type, instance, method. The field count of 4 matches the
 					// four places in ToString.
@@ -137,7 +137,7 @@ namespace EvnoVex
 			{
 				if ( line != null)
 				{
-					int desiredNumber = 5;
+					int desiredNumber = (int)E_EnterMtd.EnterMtd_MaxFld;
 					string[] itemArray = null;
 					// The layout is tid, type, called method, caller method, caller instance.
 					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber + 1);
@@ -190,7 +190,7 @@ namespace EvnoVex
 			{
 				if ( line != null)
 				{
-					int desiredNumber = 5;
+					int desiredNumber = (int)E_EnterMtd.EnterMtd_MaxFld;
 					string[] itemArray = null;
 					// This uses the same layout as the enter event.
 					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber + 1);
@@ -245,7 +245,7 @@ namespace EvnoVex
 			{
 				if (line != null)
 				{
-					int desiredNumber = 5;
+					int desiredNumber = (int)E_MtdRecored.MtdRecored_MaxFld;
 					string[] itemArray = null;
 					// The layout is tid, type, instance, method, record index. The record index is
 					// a 64-bit value.
@@ -303,7 +303,7 @@ namespace EvnoVex
 			{
 				if ( line != null)
 				{
-					int desiredNumber = 6;
+					int desiredNumber = (int)E_InstanceName.InstanceName_MaxFld;
 					string[] itemArray = null;
 					// The layout is tid, type, class, instance, name, index. The name is a plain
 					// field, so a name that contains EVENT_DELIM shifts the index into the wrong
@@ -363,7 +363,7 @@ namespace EvnoVex
 			{
 				if ( line != null)
 				{
-					int desiredNumber = 6;
+					int desiredNumber = (int)E_InstanceCtor.InstanceCtor_MaxFld;
 					string[] itemArray = null;
 					// The layout is tid, type, class, instance, index, construction. The
 					// construction is the last piece, and the split limit keeps any delimiters
@@ -421,7 +421,7 @@ namespace EvnoVex
 			{
 				if ( line != null)
 				{
-					int desiredNumber = 5;
+					int desiredNumber = (int)E_Exception.Exception_MaxFld;
 					string[] itemArray = null;
 					// The layout is tid, type, record index, where, desc. Desc is the last piece
 					// and may contain delimiters; the line's closing ';' is cut from it. A
@@ -479,7 +479,7 @@ namespace EvnoVex
 			{
 				try
 				{
-					int desiredNumber = 5;
+					int desiredNumber = (int)E_ClassInfo.ClassInfo_MaxFld;
 					string[] itemArray = null;
 					// The layout is tid, type, class, name, attribute.
 					itemArray = line.Split(ITrcEvent.EVENT_DELIM.ToCharArray(), desiredNumber + 1);
@@ -541,7 +541,7 @@ namespace EvnoVex
 			{
 				if (line != null)
 				{
-					int desiredNumber = 7;
+					int desiredNumber = (int)E_MtdInfo.MtdInfo_MaxFld;
 					string[] itemArray = null;
 					// The layout is tid, type, class, method, name, attribute, signature. The
 					// signature is the last piece and may contain delimiters; the line's closing
