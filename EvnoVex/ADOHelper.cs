@@ -60,8 +60,7 @@ namespace EvnoVex
 			{
 				DataSet ds = new DataSet();
 				ds.Tables.Add(dt.Copy());
-				int hashCode =  ds.GetXml().GetHashCode();
-				return hashCode;
+				return ds.GetXml().GetHashCode();
 			}
 			catch (Exception) 
 			{

@@ -76,7 +76,6 @@ namespace EvnoVex
         }
         private void HandleArrayElements(ref ParamInfo paramInfo,CodeFragment code,Type elemType,IEnumerator iter,bool isBeforeMethodCall,ArrayDimensionHelper arrDimHelper) 
 		{
-			int i = 0;
 			bool decl = !paramInfo._nested;
 			while (iter.MoveNext())
 			{
@@ -98,7 +97,6 @@ namespace EvnoVex
 						code._paramRetValComments.AppendFormat("' {0} = {1}\n",elName,elParamInfo._name);
 					}
 				}
-				i++;
 			}
 		}
 		protected bool CheckInline(Type elemType,int dimension) 

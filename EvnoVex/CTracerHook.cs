@@ -598,8 +598,6 @@ namespace EvnoVex
 		
 		static bool SendEventException( long recordedEventIdx, string where, string desc )
 		{
-			E_TrcEvent evtType = E_TrcEvent.TracerNotifyException;
-			string		evtName = evtType.ToString("d");
 			if (bUseTrcFiles) 
 			{
 				int threadID = AppDomain.GetCurrentThreadId();

@@ -503,17 +503,15 @@ namespace EvnoVex
 		public override string ToString()
 		{
 			string format = "{0},{1},{2},{3},{4};\n";
-			string retStr;
 			object[] para = new object[(int)E_ClassInfo.ClassInfo_MaxFld] ;
 			para[(int)E_TrcEvent.Tid] = _tid.ToString("d");
 			// The type is written from the constant rather than _eventType. The result is the
 			// same, because the constructors always set this type.
-			para[(int)E_ClassInfo.ClassInfo_EventType] = ((int)E_TrcEvent.TracerClassInfo).ToString("d");;
+			para[(int)E_ClassInfo.ClassInfo_EventType] = ((int)E_TrcEvent.TracerClassInfo).ToString("d");
 			para[(int)E_ClassInfo.ClassInfo_classID] = _classID.ToString();
 			para[(int)E_ClassInfo.ClassInfo_classString] = _className;
 			para[(int)E_ClassInfo.ClassInfo_classType] = _classAttr.ToString();
-			retStr = string.Format(format, para);
-			return retStr;
+			return string.Format(format, para);
 		}
 	};
 
@@ -571,7 +569,7 @@ namespace EvnoVex
 			string format = "{0},{1},{2},{3},{4},{5},{6};\n";
 			object[] para = new object[(int)E_MtdInfo.MtdInfo_MaxFld] ;
 			para[(int)E_TrcEvent.Tid] = _tid.ToString("d");
-			para[(int)E_MtdInfo.MtdInfo_EventType] = ((int)E_TrcEvent.TracerMethodInfo).ToString("d"); ;
+			para[(int)E_MtdInfo.MtdInfo_EventType] = ((int)E_TrcEvent.TracerMethodInfo).ToString("d");
 			para[(int)E_MtdInfo.MtdInfo_classID] = _classID.ToString();
 			para[(int)E_MtdInfo.MtdInfo_mtdID] = _mtdID.ToString();
 			para[(int)E_MtdInfo.MtdInfo_string] = _mtdName;

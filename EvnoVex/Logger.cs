@@ -49,10 +49,8 @@ namespace EvnoVex
 
 		public static void SendRecLogMessage(string recorder,string message)
 		{
-			string strMessage = message;
 			// Each log message is ended with a newline before it is sent to the native side.
-			strMessage += "\n";
-			HookNotifyLogMessageEx(recorder, strMessage);
+			HookNotifyLogMessageEx(recorder, message + "\n");
 		}
 
 		public static void SendRefrenceEvent(string protocolid,string dllname,int level,int isCopyReference) 

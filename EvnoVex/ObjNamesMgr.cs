@@ -132,7 +132,6 @@ namespace EvnoVex
 			// the instance will be compared alive when using internal Name() method
 			if (_bNotifyTracer) 
 			{
-				string strTypeName = ConvertType2Name(obj.GetType());
 				// new : notify the actual name as it will be in the script
 				CTracerHook.NotifyInstanceName(clone, objName, CodeGenMgr.EventIndex);
 			}
@@ -230,7 +229,6 @@ namespace EvnoVex
 					// the instance will be compared alive when using internal Name() method
 					if (_bNotifyTracer) 
 					{
-						string strTypeName = ConvertType2Name(obj.GetType());
 						//new : notify the actual name as it will be in the script
 						CTracerHook.NotifyInstanceName(obj, objName, CodeGenMgr.EventIndex);
 					}
@@ -294,9 +292,8 @@ namespace EvnoVex
 		// returns null if name wasn't added!
 		public string GenUniqueVarNameFromName(string name)
 		{
-			string uniqueVarName = name;
-			int suffix = 0;
-			return GenUniqueVarNameFromName(uniqueVarName, out suffix);
+			int suffix;
+			return GenUniqueVarNameFromName(name, out suffix);
 		}
 	
 		// returns null if name wasn't added!

@@ -136,8 +136,6 @@ namespace EvnoVex
                         }
                     }
 
-                    String assemblyLocation = concreteType.Assembly.Location;
-                    assemblyLocation.LastIndexOf("\\");
                     // The script casts to the runtime type of the value, not the declared
                     // parameter type, so the object keeps its concrete type when it is loaded
                     // back.
@@ -181,7 +179,6 @@ namespace EvnoVex
 
                         IDictionary dic = (IDictionary)val;
                         IDictionaryEnumerator iter = dic.GetEnumerator();
-                        int itemCount = 0;
                         while (iter.MoveNext())
                         {
                             DictionaryEntry entry = (DictionaryEntry)iter.Current;
@@ -194,7 +191,6 @@ namespace EvnoVex
                             _codeGenMgr.HandleType(ref pInfoValue, entry.Value, isBeforeMethodCall);
 
                             code._paramInit.AppendFormat("{0}.Add({1},{2})\n", paramInfo._name, pInfoKey._name, pInfoValue._name);
-                            itemCount++;
                         }
                     }
                     // A dictionary without a default constructor still returns true, so it gets no
@@ -285,9 +281,8 @@ namespace EvnoVex
 
                         LogHelperWrap.SendMsg(CodeGenMgr.CodeGenLogHandler, LogLevel.LOG_LEVEL_ERROR, "Unknown object {0}, type = {1}\n", paramInfo._name, concreteType);
 					} 
-					catch (Exception e) 
+					catch (Exception) 
 					{
-						Object val1 = e.Message;
 					}
 				}
 			}

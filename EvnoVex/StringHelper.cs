@@ -52,7 +52,7 @@ namespace EvnoVex
 					// as this interval include non-printable chars (delete etc)
 					if (is_printable_wchar(ch) == 1)
 					{
-						escaped = string.Format("{0}", ch);;
+						escaped = string.Format("{0}", ch);
 						ret = CharType.PRINTABLE;
 					}
 					else
