@@ -230,7 +230,7 @@ namespace EvnoVex
 			{
 				// Assumes ParamInfo lines up with pars by position and holds at least pars.Length
 				// entries.
-				CreateGridsForParam(pars[i],codeGenMgr.get_ParamInfo()[i]._name,beforeFunction,codeGenMgr);
+				CreateGridsForParam(pars[i],codeGenMgr.ParamsInfo[i]._name,beforeFunction,codeGenMgr);
 			}
 			if (retVal != null)
 			{

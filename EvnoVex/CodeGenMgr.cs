@@ -48,14 +48,20 @@ namespace EvnoVex
             }
         }
 
-        public ObjNamesMgr get_ObjNamesMgr()
+        public ObjNamesMgr ObjNamesMgr
         {
-            return _nameMgr;
+            get
+            {
+                return _nameMgr;
+            }
         }
 
-        public ParamInfo[] get_ParamInfo()
+        public ParamInfo[] ParamsInfo
         {
-            return _paramsInfo;
+            get
+            {
+                return _paramsInfo;
+            }
         }
 
         public string InstanceName
@@ -305,7 +311,7 @@ namespace EvnoVex
 
                     Type realTypeOfIns = methodInfo.DeclaringType;
                     // utilize proxy type info if exist
-                    string tmpInstance = _instanceName;
+                    string callTarget = _instanceName;
 
                     // The cast is emitted only when the name was saved with a proxy type that is
                     // not the method's declaring type nor derives from it. An interface proxy that
@@ -328,7 +334,7 @@ namespace EvnoVex
                         }
                         if (bDirectCast)
                         {
-                            tmpInstance = String.Format("DirectCast({0}, {1})", _instanceName, GetDeclerationTypeName(realTypeOfIns));
+                            callTarget = String.Format("DirectCast({0}, {1})", _instanceName, GetDeclerationTypeName(realTypeOfIns));
                         }
                     }
 
@@ -339,7 +345,7 @@ namespace EvnoVex
                     _code._functionCallLog.AppendFormat("lr.log (\"Event {0:######} : {1}.{2}\")\n",
                         Interlocked.Increment(ref _eventIndex) - 1, cleanInstanceName, methodBase.Name);
 
-                    _code._functionCall.AppendFormat("{0}.{1}", tmpInstance, info.methodName);
+                    _code._functionCall.AppendFormat("{0}.{1}", callTarget, info.methodName);
                     parameters = methodInfo.GetParameters();
                 }
                 else

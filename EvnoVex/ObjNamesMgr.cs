@@ -88,13 +88,12 @@ namespace EvnoVex
 			}
 	
 			// check that offered name is not already taken
-			bool addReserveResult = true;
+			bool nameTaken = true;
 			string objName = offeredName;
 			if (offeredName != null) 
 			{
-				// note addReserveResult has different meaning then what readt
-				addReserveResult = !AddReserveVarName(offeredName);
-				if (addReserveResult) 
+				nameTaken = !AddReserveVarName(offeredName);
+				if (nameTaken) 
 				{
 					// Attempt to reuse same name!
 					// send warning
@@ -104,7 +103,7 @@ namespace EvnoVex
 	
 			// A null offered name, or one already taken, falls back to "TypeName_N", e.g. a second
 			// DataTable gets "DataTable_2".
-			if (offeredName == null || addReserveResult) 
+			if (offeredName == null || nameTaken) 
 			{
 				//generate a new var name
 				objName = GenUniqueVarNameFromObj(obj, out instance);
@@ -359,7 +358,7 @@ namespace EvnoVex
 					if (newChkObjInstInfo.Name == objName)
 					{
 						// replace the object reference with the current one
-						newChkObjInstInfo.setRef(newObjRef);
+						newChkObjInstInfo.SetRef(newObjRef);
 						ret = true;
 					}                
 				}
@@ -620,7 +619,7 @@ namespace EvnoVex
 			public int Num { get { return _instNum; }}
 			public Type DeclaredType { get { return _declaredType; }}
 
-			public void setRef(object newRef) 
+			public void SetRef(object newRef) 
 			{
 				_instRef = newRef;
 			}

@@ -14,10 +14,10 @@ namespace EvnoVex
         /// The option is read once per process. Accepted values are "XML", "Binary" and "Both". Any
         /// other value writes no file but still emits the load line.
         /// </summary>
-        static string RecOptionValue;
+        static string SerializationFormat;
         static ObjectHandler()
         {
-			RecOptionValue = GeneralHelper.GetRecOption("SerializationFormat", "Binary");			
+			SerializationFormat = GeneralHelper.GetRecOption("SerializationFormat", "Binary");			
         }
 
         public ObjectHandler (CodeGenMgr codeGenMgr) 
@@ -102,7 +102,7 @@ namespace EvnoVex
                     // overwrites the earlier file.
                     String fileName = paramInfo._name + ".bin";
 
-                    if (RecOptionValue == "XML" || RecOptionValue == "Both")
+                    if (SerializationFormat == "XML" || SerializationFormat == "Both")
                     {
                         // With "Both", fileName ends as the .bin name, so the generated script
                         // loads the binary copy.
@@ -120,7 +120,7 @@ namespace EvnoVex
                         }
                     }
 
-                    if (RecOptionValue == "Binary" || RecOptionValue == "Both")
+                    if (SerializationFormat == "Binary" || SerializationFormat == "Both")
                     {
                         fileName = paramInfo._name + ".bin";
                         stream = new FileStream(basePath + "\\" + fileName, FileMode.Create, FileAccess.Write);
@@ -214,7 +214,7 @@ namespace EvnoVex
                 arrayParam._type = VALUE_TYPE.ARRAY;
                 arrayParam._paramType = typeof(Object[]);
                 arrayParam._direction = PARAM_DIRECTION.OUT;
-                arrayParam._name = _codeGenMgr.get_ObjNamesMgr().GenUniqueVarNameFromType(array.GetType());
+                arrayParam._name = _codeGenMgr.ObjNamesMgr.GenUniqueVarNameFromType(array.GetType());
                 code._paramRetVal.AppendFormat("ReDim {0}({1})\n", arrayParam._name, itemsCount - 1);
                 code._paramRetVal.AppendFormat("{0}.CopyTo({1}, 0)\n", paramInfo._name, arrayParam._name);
                 _codeGenMgr.HandleType(ref arrayParam, array, isBeforeMethodCall);

@@ -31,19 +31,19 @@ namespace LoadRunner.DotNet
             try
             {
                 //First, we need to configure the path to the loadrunner folder (steps folder).
-                string mstrPathToStepsFolder = GetLoadRunnerVusrFolder();
-                string mstrCompleteFilename = (mstrPathToStepsFolder + "\\Data\\SerializedObjects\\" + strFilename);
+                string strVuserFolder = GetLoadRunnerVusrFolder();
+                string strCompleteFilename = (strVuserFolder + "\\Data\\SerializedObjects\\" + strFilename);
                 Stream stream = null;
                 IFormatter formatter = null;
                 if (strFilename.EndsWith(".bin")) //if the name ends with ".bin"
                 {
                     formatter = new BinaryFormatter();
-                    stream = new FileStream(mstrCompleteFilename, FileMode.Open, FileAccess.Read);
+                    stream = new FileStream(strCompleteFilename, FileMode.Open, FileAccess.Read);
                 }
                 else
                 {
                     formatter = new SoapFormatter();
-                    StreamReader sr = new StreamReader(mstrCompleteFilename);
+                    StreamReader sr = new StreamReader(strCompleteFilename);
                     string strFile = sr.ReadToEnd();
                     sr.Close();
 
@@ -57,7 +57,7 @@ namespace LoadRunner.DotNet
                     stream.Seek(0, SeekOrigin.Begin);
                 }
 
-                formatter.Binder = new TypeFinderDeserializationBinder(mstrPathToStepsFolder);
+                formatter.Binder = new TypeFinderDeserializationBinder(strVuserFolder);
 
                 // open the file and deserialize the data
                 
