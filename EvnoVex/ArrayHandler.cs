@@ -19,7 +19,7 @@ namespace EvnoVex
         	Array arrVal;
 	    	Type arrayType = paramInfo._paramType;
 	    	// A parameter declared as Object takes its array type from the runtime value.
-	    	if ((arrayType == Type.GetType("System.Object")) && (val != null)) 
+	    	if ((arrayType == typeof(object)) && (val != null)) 
 	    	{
 	    		arrayType = val.GetType();
 	    	}

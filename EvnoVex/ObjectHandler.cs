@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization.Formatters.Soap;
-using System.Windows.Forms;
 namespace EvnoVex
 {
 	public class ObjectHandler : TypeHandler 
